@@ -132,7 +132,7 @@ namespace System.Collections.Specialized
             if (CountBits(previous) != 1)
             {
                 // Not required, but gives expected results
-                throw new ArgumentException("previous", "Invalid mask - more then one bit set");
+                throw new ArgumentException("Invalid mask - more then one bit set", "previous");
             }
             // Moves the single bit one place up: 0x8 gives 0x10.
             return previous << 1;

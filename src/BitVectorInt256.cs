@@ -133,7 +133,7 @@ namespace System.Collections.Specialized
             if (CountBits(previous) != 1)
             {
                 // Not required, but gives expected results
-                throw new ArgumentException("previous", "Invalid mask - more then one bit set");
+                throw new ArgumentException("Invalid mask - more then one bit set", "previous");
             }
             // Shifts the single bit up by one: 0x4 gives 0x8.
             return previous << 1;

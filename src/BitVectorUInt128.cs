@@ -130,7 +130,7 @@ namespace System.Collections.Specialized
             if (CountBits(previous) != 1)
             {
                 // Not required, but gives expected results
-                throw new ArgumentException("previous", "Invalid mask - more then one bit set");
+                throw new ArgumentException("Invalid mask - more then one bit set", "previous");
             }
             // Moves the single bit up one place: 0x1 gives 0x2, and 0x40 gives 0x80.
             return previous << 1;

@@ -131,7 +131,7 @@ namespace System.Collections.Specialized
             if (CountBits(previous) != 1)
             {
                 // Not required, but gives expected results
-                throw new ArgumentException("previous", "Invalid mask - more then one bit set");
+                throw new ArgumentException("Invalid mask - more then one bit set", "previous");
             }
             // Shifts the single bit up one position: 0x20 gives 0x40.
             return previous << 1;
