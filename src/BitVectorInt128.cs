@@ -292,7 +292,7 @@ namespace System.Collections.Specialized
 
         #region Statics
 
-        public static new string ToString(BitVectorInt128 value)
+        public static string ToString(BitVectorInt128 value)
         {
             var sb = new System.Text.StringBuilder();
             sb.Append("BitVectorInt128{");

@@ -293,7 +293,7 @@ namespace System.Collections.Specialized
 
         #region Statics
 
-        public static new string ToString(BitVectorInt256 value)
+        public static string ToString(BitVectorInt256 value)
         {
             var sb = new System.Text.StringBuilder();
             sb.Append("BitVectorInt256{");

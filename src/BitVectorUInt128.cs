@@ -288,7 +288,7 @@ namespace System.Collections.Specialized
 
         #region Statics
 
-        public static new string ToString(BitVectorUInt128 value)
+        public static string ToString(BitVectorUInt128 value)
         {
             var sb = new System.Text.StringBuilder();
             sb.Append("BitVectorUInt128{");

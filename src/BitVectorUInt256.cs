@@ -291,7 +291,7 @@ namespace System.Collections.Specialized
 
         #region Statics
 
-        public static new string ToString(BitVectorUInt256 value)
+        public static string ToString(BitVectorUInt256 value)
         {
             var sb = new System.Text.StringBuilder();
             sb.Append("BitVectorUInt256{");
