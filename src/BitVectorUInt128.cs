@@ -179,7 +179,7 @@ namespace System.Collections.Specialized
             var mask = (ushort) ((1 << (bits)) - 1);
             // The previous mask is all ones, so its bit length is its width, and the new section
             // begins right after it. For example, a previous mask 0xF at offset 3 gives offset 7.
-            var offset = (ushort) (previous.Offset + (HighestSetBit(previous.Mask)));
+            var offset = previous.Offset + (HighestSetBit(previous.Mask));
             // A section may end exactly at bit 128. Offset 112 with 16 bits passes, while offset
             // 113 with 16 bits throws.
             if ((offset + bits) > 128)
