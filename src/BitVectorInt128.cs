@@ -301,7 +301,7 @@ namespace System.Collections.Specialized
             // first. The string always holds exactly 128 of them between the braces.
             for (int i = 0; i < 128; i++)
             {
-                sb.Append(((bits & HighBit) == 0) ? '0' : '1');
+                sb.Append(((bits & HighBit) == Zero) ? '0' : '1');
                 bits = bits << 1;
             }
             sb.Append('}');

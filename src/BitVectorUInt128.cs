@@ -297,7 +297,7 @@ namespace System.Collections.Specialized
             // the most significant bit. It always carries 128 digits inside the braces.
             for (int i = 0; i < 128; i++)
             {
-                sb.Append(((bits & HighBit) == 0) ? '0' : '1');
+                sb.Append(((bits & HighBit) == Zero) ? '0' : '1');
                 bits = bits << 1;
             }
             sb.Append('}');

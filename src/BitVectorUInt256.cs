@@ -301,7 +301,7 @@ namespace System.Collections.Specialized
             // inside the braces.
             for (int i = 0; i < 256; i++)
             {
-                sb.Append(((bits & HighBit) == 0) ? '0' : '1');
+                sb.Append(((bits & HighBit) == Zero) ? '0' : '1');
                 bits = bits << 1;
             }
             sb.Append('}');
